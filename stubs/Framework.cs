@@ -133,8 +133,8 @@ namespace DecisionsFramework.Utilities.FrameworkUnitTests
         public static void ClearTestResults() => Results.Clear();
 
         public static string[] GetUnitTestCategories() => TypeUtilities.FindAllPublicTypeWithAttribute(typeof(TestFixtureAttribute))
-                .SelectMany(t => t.GetCustomAttributes<CategoryAttribute>().Concat(t.GetMethods().SelectMany(m => m.GetCustomAttributes<CategoryAttribute>())))
-                .Select(c => c.Name).Distinct().Order().ToArray();
+            .SelectMany(t => t.GetCustomAttributes<CategoryAttribute>().Concat(t.GetMethods().SelectMany(m => m.GetCustomAttributes<CategoryAttribute>())))
+            .Select(c => c.Name).Distinct().Order().ToArray();
 
         public static FrameworkUnitTestResult[] RunNativeUnitTest(Type type, bool flag, string option)
         {
