@@ -87,19 +87,18 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
                 DisplayType = ActionDisplayType.Button
             });
 
-            List<BaseActionType> newList = actions;
             // The toggle shows the opposite of the current state. The menu is rebuilt on each
             // request, so after clicking it the label flips on the next refresh.
             if (UnitTestController.BreakOnAssertion)
             {
-                newList.Add(new SimpleAction("Do Not Break on Assertion", "Debugger", () => { UnitTestController.BreakOnAssertion = false; })
+                actions.Add(new SimpleAction("Do Not Break on Assertion", "Debugger", () => { UnitTestController.BreakOnAssertion = false; })
                 {
                     DisplayType = ActionDisplayType.Button
                 });
             }
             else
             {
-                newList.Add(new SimpleAction("Break on Assertion", "Debugger", () => { UnitTestController.BreakOnAssertion = true; })
+                actions.Add(new SimpleAction("Break on Assertion", "Debugger", () => { UnitTestController.BreakOnAssertion = true; })
                 {
                     DisplayType = ActionDisplayType.Button
                 });
@@ -107,9 +106,9 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
 
             // Only navigation actions from other assemblies are kept; every other proposed action
             // is dropped, so the folder's menu holds just the test actions built here.
-            newList.AddRange(proposedActions.Where(a => a is NavigateToFolderAction));
+            actions.AddRange(proposedActions.Where(a => a is NavigateToFolderAction));
             
-            return newList.ToArray();
+            return actions.ToArray();
         }
 
         private void RunTestsByCategory(AbstractUserContext usercontext, string entityid, string[] answer)
