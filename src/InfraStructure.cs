@@ -36,10 +36,10 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
         public override BaseActionType[] GetFolderActions(Folder folder, BaseActionType[] proposedActions, EntityActionType[] types)
         {
 
-            const string name = "Run Tests";
+            const string category = "Run Tests";
             List<BaseActionType> actions = new List<BaseActionType>
             {
-                new SimpleAction("All", name, () =>
+                new SimpleAction("All", category, () =>
                 {
                     UnitTestController.RunUnitTests(false, null, 0, true, true, null);
                 })
@@ -50,7 +50,7 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
             };
 
             actions.Add(new AddStringMultiSelectionAction("Run by Class", null, null,
-                RunTests, MakeMultiSelectionType.Dropdown, name, "Tests Names", new string[0],
+                RunTests, MakeMultiSelectionType.Dropdown, category, "Tests Names", new string[0],
                 GetUnitTestNames())
             {
                 ProcessButtonText = "Run",
@@ -59,7 +59,7 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
             });
             
             actions.Add(new AddStringMultiSelectionAction("Run by Category", null, null,
-                RunTestsByCategory, MakeMultiSelectionType.Dropdown, name, "Category Names", new string[0],
+                RunTestsByCategory, MakeMultiSelectionType.Dropdown, category, "Category Names", new string[0],
                 UnitTestController.GetUnitTestCategories())
             {
                 ProcessButtonText = "Run",
@@ -69,7 +69,7 @@ namespace Decisions.Core.UnitTests.TestInfrastructure
 
             // This delegate takes the user context and entity ID, which it ignores, unlike the
             // parameterless delegates used by the other simple actions.
-            actions.Add(new SimpleAction("Auto Run", "Run Tests that suppose to auto run", name, (context, id) =>
+            actions.Add(new SimpleAction("Auto Run", "Run Tests that suppose to auto run", category, (context, id) =>
                 AutoRunUnitTestExecution.RunAllAutoRunTests())
             {
                 DisplayType = ActionDisplayType.Button,
