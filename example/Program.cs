@@ -1,4 +1,4 @@
-// Start: a short example that does the host platform's part for the module: it loads the module and the test
+// A short example that does the host platform's part for the module: it loads the module and the test
 // assemblies named, initializes, opens the folder, offers its menu, runs what is chosen and calls the service.
 using System;
 using System.Linq;
